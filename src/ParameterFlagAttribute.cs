@@ -1,0 +1,6 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Parameter)]
+public sealed class ParameterFlagAttribute : Attribute
+{
+}

@@ -1,0 +1,6 @@
+using System;
+
+[AttributeUsage(AttributeTargets.Method | AttributeTargets.Property)]
+public sealed class ProtectedMemberAttribute : Attribute
+{
+}

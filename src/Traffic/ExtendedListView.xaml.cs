@@ -1,0 +1,33 @@
+using System.CodeDom.Compiler;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Diagnostics.Tracing;
+using System.Runtime.CompilerServices;
+
+namespace Traffic
+{
+    public sealed class ItemGridView : GridView
+    {
+        private static readonly ResourceKey ListViewItemStyleKey;
+
+        /// <summary>
+        /// Item style key is scoped to the TreeControl type.
+        /// </summary>
+        static ItemGridView() => 
+            ListViewItemStyleKey = new ComponentResourceKey(typeof(TreeControl), StringDecoder.GetString(1451456741));
+        
+        public ItemGridView()
+        {
+        }
+        
+        public static ResourceKey GetItemContainerKey() => 
+            ListViewItemStyleKey;
+            
+        /// <summary>
+        /// ListView rows take the style under this key instead of the default ListViewItem style.
+        /// </summary>
+        protected override object ItemContainerDefaultStyleKey => 
+            GetItemContainerKey();
+    }
+}
