@@ -21,7 +21,7 @@ public class ThemedControl : Control
 
 internal sealed class TreeItemAutomationPeer : FrameworkElementAutomationPeer, IExpandCollapseProvider
 {
-    internal TreeItemAutomationPeer(CaveTreeView ownerNode) : base(ownerNode)
+    internal TreeItemAutomationPeer(TreeItemView ownerNode) : base(ownerNode)
     {
         GetWrapper().DataContextChanged += OnOwnerDataContextChanged;
         if (GetWrapper().DataContext is NodeItem ownerWrapper)
@@ -29,7 +29,7 @@ internal sealed class TreeItemAutomationPeer : FrameworkElementAutomationPeer, I
             ownerWrapper.PropertyChanged += OnOwnerWrapperPropertyChanged;
         }
     }
-    private CaveTreeView GetWrapper() => (CaveTreeView)Owner;
+    private TreeItemView GetWrapper() => (TreeItemView)Owner;
 
     #region IExpandCollapseProvider Members
 
@@ -108,6 +108,18 @@ internal sealed class TreeItemAutomationPeer : FrameworkElementAutomationPeer, I
         }
     }
     #endregion
+}
+
+public enum TrayTarget
+{
+    Both
+}
+
+[Flags]
+public enum TrayArg
+{
+    PrefixText = 1,
+    SuffixText = 2
 }
 
 [AttributeUsage(AttributeTargets.All)]

@@ -72,3 +72,23 @@ public sealed class PropertyMarkerAttribute : Attribute
     {
     }
 }
+
+[AttributeUsage(AttributeTargets.All)]
+public sealed class NotNullAttribute : Attribute
+{
+}
+
+[AttributeUsage(AttributeTargets.All)]
+public sealed class CanBeNullAttribute : Attribute
+{
+}
+
+[AttributeUsage(AttributeTargets.Parameter)]
+public sealed class NonNullAttribute : Attribute
+{
+}
+
+[AttributeUsage(AttributeTargets.Property)]
+public sealed class BrowsableAttribute : Attribute
+{
+}

@@ -457,6 +457,21 @@ namespace Traffic
 
         public IEnumerable<ManagedProcess> Processes => Children.OfType<ManagedProcess>();
 
+        /// <summary>
+        /// The child for the process's Id, added when there is none yet.
+        /// </summary>
+        public ManagedProcess FindOrCreateProcess(Process process)
+        {
+            var managedProcess = Processes.FirstOrDefault(x => x.Id == process.Id);
+            if (managedProcess == null)
+            {
+                managedProcess = new ManagedProcess(process.Id);
+                Children.Add(managedProcess);
+            }
+
+            return managedProcess;
+        }
+
         public override double DownloadSpeed => Processes.Sum(x => x.DownloadSpeed);
         public override double UploadSpeed => Processes.Sum(x => x.UploadSpeed);
     }

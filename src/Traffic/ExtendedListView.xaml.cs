@@ -23,6 +23,11 @@ namespace Traffic
         
         public static ResourceKey GetItemContainerKey() => 
             ListViewItemStyleKey;
+
+        /// <summary>
+        /// The same key for XAML, which keys the row style in Themes/Generic.xaml with x:Static.
+        /// </summary>
+        public static ResourceKey ItemContainerKey => GetItemContainerKey();
             
         /// <summary>
         /// ListView rows take the style under this key instead of the default ListViewItem style.

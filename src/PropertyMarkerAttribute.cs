@@ -1,6 +1,0 @@
-using System;
-
-[AttributeUsage(AttributeTargets.Property)]
-public sealed class PropertyMarkerAttribute : Attribute
-{
-}
