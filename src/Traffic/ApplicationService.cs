@@ -272,10 +272,11 @@ namespace Traffic
 
             // A location already in the cache reuses its item without a trip to the dispatcher.
             var application = m_applicationInstances.TryGetValue(location, out var applicationModel) ? applicationModel : FindOrCreateApplication(name, location);
+            m_applicationInstances[application.Location] = application;
 
             if (!m_applicationProcesses.TryGetValue(process.Id, out var processModel))
             {
-                FindOrCreateProcess(process, application);
+                m_applicationProcesses[process.Id] = FindOrCreateProcess(process, application);
             }
 
             if (m_mainViewModel.SettingsModel.RankedModeActive)
