@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 
 /// <summary>
@@ -75,12 +76,19 @@ public sealed class NodeCollection : ObservableCollection<NodeItem>
 
     public NodeCollection(NodeItem owner) => this.owner = owner;
 
+    /// <summary>
+    /// Takes the items in order and tells of them once, as a reset, rather than once an item.
+    /// </summary>
     public void AddRange(IEnumerable<NodeItem> items)
     {
         foreach (var item in items)
         {
-            this.Add(item);
+            item.Parent = this.owner;
+            this.Items.Add(item);
         }
+        this.OnPropertyChanged(new PropertyChangedEventArgs(nameof(this.Count)));
+        this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+        this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
     }
 
     protected override void InsertItem(int index, NodeItem item)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
@@ -19,10 +18,7 @@ public sealed class TreeControl : ListView
     public static readonly DependencyProperty RootProperty = DependencyProperty.Register(
         nameof(Root), typeof(NodeItem), typeof(TreeControl), new PropertyMetadata(null, (d, e) => ((TreeControl)d).Relist()));
 
-    private readonly ObservableCollection<NodeItem> rows = new ObservableCollection<NodeItem>();
     private readonly List<NodeItem> watched = new List<NodeItem>();
-
-    public TreeControl() => this.ItemsSource = this.rows;
 
     public NodeItem Root
     {
@@ -36,6 +32,7 @@ public sealed class TreeControl : ListView
 
     /// <summary>
     /// Lists the rows again, watching each listed node for a change of its children or IsExpanded.
+    /// The new list replaces the old one whole, so the rows are made once, not once a node.
     /// </summary>
     private void Relist()
     {
@@ -46,24 +43,25 @@ public sealed class TreeControl : ListView
             node.PropertyChanged -= this.OnNodePropertyChanged;
         }
         this.watched.Clear();
-        this.rows.Clear();
+        var rows = new List<NodeItem>();
         if (this.Root != null)
         {
             this.Watch(this.Root);
-            this.Add(this.Root.Children);
+            this.Add(rows, this.Root.Children);
         }
+        this.ItemsSource = rows;
         this.SelectedItem = selected;
     }
 
-    private void Add(IEnumerable<NodeItem> nodes)
+    private void Add(List<NodeItem> rows, IEnumerable<NodeItem> nodes)
     {
         foreach (var node in nodes)
         {
-            this.rows.Add(node);
+            rows.Add(node);
             this.Watch(node);
             if (node.IsExpanded)
             {
-                this.Add(node.Children);
+                this.Add(rows, node.Children);
             }
         }
     }
@@ -129,13 +127,14 @@ public sealed class TreeItemView : ListViewItem
         {
             return;
         }
-        if (((NodeItem)sender).IsEditing && this.editor == null)
+        var editing = ((NodeItem)sender).IsEditing;
+        if (editing && this.editor == null)
         {
             var box = new InPlaceTextBox();
             box.SetOwner(this);
             this.editor = new Popup { PlacementTarget = this, Placement = PlacementMode.Relative, Width = this.ActualWidth, Child = box, IsOpen = true };
         }
-        else if (!((NodeItem)sender).IsEditing && this.editor != null)
+        else if (!editing && this.editor != null)
         {
             this.editor.IsOpen = false;
             this.editor = null;
