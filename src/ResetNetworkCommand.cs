@@ -35,6 +35,8 @@ public sealed class ResetNetworkCommand : ICommand
         if (!DatabaseManager.IsAuthenticated())
         {
             await ShowCredentialsDialogAsync();
+            // Quitting from the credentials dialog has started the shutdown: nothing more runs.
+            if (System.Windows.Application.Current.Dispatcher.HasShutdownStarted) return;
         }
         await RunResetAsync();
         mInstance.TimeLimiterMonitor.Start();

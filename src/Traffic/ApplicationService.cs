@@ -164,7 +164,7 @@ namespace Traffic
             // The flag flips after each sort, so repeated clicks alternate direction. While the
             // flag is false, the list is ordered descending.
             SortByNameOrder = !SortByNameOrder;
-            Sort = SortByNameOrder ? SortEnum.NameAsc : SortEnum.NameDes;
+            Sort = SortByNameOrder ? SortEnum.NameDes : SortEnum.NameAsc;
 
             // LINQ ordering is stable, so moving pinned items to the top keeps the order just
             // chosen within the pinned and unpinned groups.
@@ -178,7 +178,7 @@ namespace Traffic
             Children.AddRange(applications);
 
             SortByDownloadOrder = !SortByDownloadOrder;
-            Sort = SortByDownloadOrder ? SortEnum.DownloadAsc : SortEnum.DownloadDes;
+            Sort = SortByDownloadOrder ? SortEnum.DownloadDes : SortEnum.DownloadAsc;
 
             ResortApplications();
         }
@@ -190,7 +190,7 @@ namespace Traffic
             Children.AddRange(applications);
 
             SortByUploadOrder = !SortByUploadOrder;
-            Sort = SortByUploadOrder ? SortEnum.UploadAsc : SortEnum.UploadDes;
+            Sort = SortByUploadOrder ? SortEnum.UploadDes : SortEnum.UploadAsc;
 
             ResortApplications();
         }
@@ -202,7 +202,7 @@ namespace Traffic
             Children.AddRange(applications);
 
             SortByPriorityOrder = !SortByPriorityOrder;
-            Sort = SortByPriorityOrder ? SortEnum.PriorityAsc : SortEnum.PriorityDes;
+            Sort = SortByPriorityOrder ? SortEnum.PriorityDes : SortEnum.PriorityAsc;
 
             ResortApplications();
         }
