@@ -4,10 +4,10 @@ using System;
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 public sealed class AttachedTypeAttribute : Attribute
 {
-    private readonly Type mLinkedWindow;
+    private readonly Type mAttachedType;
 
-    public AttachedTypeAttribute([NotNull] Type inLinkedWindow) => mLinkedWindow = inLinkedWindow;
+    public AttachedTypeAttribute([NotNull] Type inAttachedType) => mAttachedType = inAttachedType;
 
     [NotNull]
-    public Type AttachedType => mLinkedWindow;
+    public Type AttachedType => mAttachedType;
 }

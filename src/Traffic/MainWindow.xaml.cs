@@ -23,7 +23,7 @@ namespace Traffic
         /// Teardown runs only when the DataContext is an AppViewModel; otherwise the timer, the
         /// process observer and any added rules are left as they are.
         /// </summary>
-        private void OnClosed(object _, System.EventArgs __)
+        private void OnClosed(object sender, System.EventArgs e)
         {
             var mainViewModel = this.DataContext as AppViewModel;
             if (mainViewModel == null)
@@ -37,18 +37,18 @@ namespace Traffic
             QosController.RemoveAllQosPolicy();
         }
 
-        private void OnClosing(object _, CancelEventArgs __)
+        private void OnClosing(object sender, CancelEventArgs e)
         {
         }
 
-        private void OnRequestNavigate(object _, RequestNavigateEventArgs __)
+        private void OnRequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // ProcessStartInfo uses shell execute by default on .NET Framework, so the link opens
             // in the system's default handler.
-            Process.Start(new ProcessStartInfo(__.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
 
             // Marks navigation as handled so nothing else tries to navigate to the link.
-            __.Handled = true;
+            e.Handled = true;
         }
     }
 }
