@@ -10,7 +10,7 @@ internal sealed class InPlaceTextBox : TextBox
     /// instead of the TextBox one.
     /// </summary>
     static InPlaceTextBox() => 
-        Window.DefaultStyleKeyProperty.OverrideMetadata(
+        FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(
             typeof(InPlaceTextBox), 
             new FrameworkPropertyMetadata(typeof(InPlaceTextBox)));
     
@@ -44,8 +44,7 @@ internal sealed class InPlaceTextBox : TextBox
         }
         else if (e.Key == System.Windows.Input.Key.Escape)
         {
-            var selectedItem = this.GetEditItem();
-            selectedItem.IsEditing = false;
+            this.GetEditItem().IsEditing = false;
         }
     }
 

@@ -229,12 +229,7 @@ namespace Traffic
 
         private ManagedProcess FindOrCreateProcess(Process process, ApplicationItem application)
         {
-            return Dispatcher.Invoke(() =>
-            {
-                var ruleProcess = application.FindOrCreateProcess(process);
-                return ruleProcess;
-            });
-
+            return Dispatcher.Invoke(() => application.FindOrCreateProcess(process));
         }
 
         private void OnProcessOpened(Process process)
@@ -485,12 +480,7 @@ namespace Traffic
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int count;
-            if (value is int i)
-            {
-                count = i;
-            }
-            else
+            if (!(value is int count))
             {
                 return string.Empty;
             }

@@ -1,9 +1,5 @@
-using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
-using System.Diagnostics.Tracing;
-using System.Runtime.CompilerServices;
 
 namespace Traffic
 {
