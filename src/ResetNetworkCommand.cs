@@ -35,8 +35,8 @@ public sealed class ResetNetworkCommand : ICommand
         if (!DatabaseManager.IsAuthenticated())
         {
             await ShowCredentialsDialogAsync();
-            // Quitting from the credentials dialog has started the shutdown: nothing more runs.
-            if (System.Windows.Application.Current.Dispatcher.HasShutdownStarted) return;
+            // The dialog ends signed in, or with the user quitting: the reset runs only once signed in.
+            if (!DatabaseManager.IsAuthenticated()) return;
         }
         await RunResetAsync();
         mInstance.TimeLimiterMonitor.Start();
